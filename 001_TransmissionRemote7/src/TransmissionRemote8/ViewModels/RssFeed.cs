@@ -1,0 +1,8 @@
+namespace TransmissionRemote7.ViewModels
+{
+    public class RssFeed
+    {
+        public string FriendlyName { get; set; }
+        public string URL { get; set; }
+    }
+}
