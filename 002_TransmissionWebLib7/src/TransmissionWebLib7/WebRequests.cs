@@ -403,7 +403,10 @@ namespace TransmissionWebLib7 {
             catch (WebException we) {
                 myResponse = (HttpWebResponse)we.Response;
 
-                if (myResponse == null) return;
+                if (myResponse == null) {
+                    if (we.Status != WebExceptionStatus.RequestCanceled && _requestError != null) _requestError(this, new WebRequestEventArgs(we.Message, _sessionId));
+                    return;
+                }
 
                 if (myResponse.StatusCode == HttpStatusCode.Conflict) {
                     _sessionId = myResponse.Headers["X-Transmission-Session-Id"];

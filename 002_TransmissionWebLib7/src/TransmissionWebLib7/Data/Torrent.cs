@@ -111,7 +111,7 @@ namespace TransmissionWebLib7.Data {
             get;
             set;
         }
-        public int recheckProgress {
+        public decimal recheckProgress {
             get;
             set;
         }
@@ -128,8 +128,13 @@ namespace TransmissionWebLib7.Data {
             set;
         }
         public int status {
-            get;
-            set;
+            get {
+                return _status;
+            }
+            set {
+                //Transmission 3.00 reports 0 for stopped and 6 for seeding
+                _status = value == 0 ? Paused : value == 6 ? Seeding : value;
+            }
         }
         public long totalSize {
             get;
@@ -149,6 +154,7 @@ namespace TransmissionWebLib7.Data {
         }
 
         private TorrentStatCombined[] _combinedFiles;
+        private int _status;
         public const int Downloading = 4;
         public const int Paused = 16;
         public const int Seeding = 8;

@@ -1,19 +1,7 @@
 using Newtonsoft.Json;
 namespace TransmissionWebLib7.Data {
-    public class TorrentTracker {
-        public TorrentTracker() {
-
-        }
-
-        public string announce {
-            get;
-            set;
-        }
+    public partial class TorrentTracker {
         public string scrape {
-            get;
-            set;
-        }
-        public int tier {
             get;
             set;
         }

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace TransmissionWebLib7.Data
 {
-    public class TorrentTracker
+    public partial class TorrentTracker
     {
         public TorrentTracker()
         {
@@ -30,7 +30,7 @@ namespace TransmissionWebLib7.Data
         public Int64 lastScrapeStartTime { get; set; }
         public bool lastScrapeSucceeded { get; set; }
         public Int64 lastScrapeTime { get; set; }
-        public int lastScrapeTimedOut { get; set; }
+        public bool lastScrapeTimedOut { get; set; }
         public Int64 leecherCount { get; set; }
         public Int64 nextAnnounceTime { get; set; }
         public Int64 nextScrapeTime { get; set; }
@@ -74,7 +74,7 @@ namespace TransmissionWebLib7.Data
             public decimal altspeeddown { get; set; }
 
              [JsonProperty(PropertyName = "alt-speed-enabled")]
-             public decimal altspeedenabled { get; set; }
+             public bool altspeedenabled { get; set; }
 
              [JsonProperty(PropertyName = "alt-speed-time-begin")]
              public decimal altspeedtimebegin { get; set; }
@@ -119,7 +119,7 @@ namespace TransmissionWebLib7.Data
              [JsonProperty(PropertyName = "peer-port")]
              public int peerport { get; set; }
              [JsonProperty(PropertyName = "peer-port-random-on-start")]
-            public decimal peerportrandomonstart { get; set; }
+            public bool peerportrandomonstart { get; set; }
              [JsonProperty(PropertyName = "pex-enabled")]
             public bool pexenabled { get; set; }
 
