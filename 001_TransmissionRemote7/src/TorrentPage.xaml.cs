@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Controls;
 using TransmissionRemote7.ViewModels;
-using TransmissionRemote7.Common;
 using TransmissionRemote7.Helpers;
 using TransmissionWebLib7.Data;
 using TransmissionWebLib7;

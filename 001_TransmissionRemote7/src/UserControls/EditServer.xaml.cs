@@ -7,7 +7,6 @@ using System.Windows.Ink;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using TransmissionRemote7.ViewModels;
-using TransmissionRemote7.Common;
 using TransmissionRemote7.Helpers;
 using TransmissionWebLib7.Data;
 using TransmissionWebLib7;
