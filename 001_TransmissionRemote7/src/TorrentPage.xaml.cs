@@ -71,7 +71,15 @@ namespace TransmissionRemote7
                     wrUnWanted.RequestError += new EventHandler(wr_RequestError);
                     wrUnWanted.RequestCompleted += new EventHandler(wr_RequestCompletedMarked);
 
-                    wrUnWanted.MarkFilesAsUnwanted(torrentStatCombined.Where(t => t.wanted == false).Select(t => torrentStatCombined.ToList().IndexOf(t)).ToList(), tid);
+                    var unwanted = torrentStatCombined.Where(t => t.wanted == false).Select(t => torrentStatCombined.ToList().IndexOf(t)).ToList();
+
+                    //an empty "files-unwanted" list would mark every file unwanted
+                    if (unwanted.Count == 0)
+                    {
+                        GoBack();
+                        return;
+                    }
+                    wrUnWanted.MarkFilesAsUnwanted(unwanted, tid);
                 });
         }
 

@@ -169,7 +169,7 @@ namespace PhoneHost
                 case TextBox box: return "\"" + box.Text + "\"";
                 case PasswordBox box: return new string('*', box.Password.Length);
                 case TextBlock block: return block.Text;
-                case CheckBox check: return (check.IsChecked == true ? "[x] " : "[ ] ") + check.Content;
+                case CheckBox check: return (check.IsChecked == true ? "[x]" : "[ ]") + (check.Content == null ? "" : " " + check.Content);
                 case Button button: return "(" + button.Content + ")";
                 case ListBox list: return list.Shown.Count + " items";
                 case UserControl control: return control.GetType().Name + " [" + control.State + "]";

@@ -87,7 +87,7 @@ namespace System.Windows.Controls
     public class ItemsControl : Control
     {
         public List<object> Items { get; } = new List<object>();
-        public IEnumerable ItemsSource { get; set; }
+        public virtual IEnumerable ItemsSource { get; set; }
         public DataTemplate ItemTemplate { get; set; }
 
         internal List<object> Shown => (ItemsSource ?? Items).Cast<object>().ToList();
@@ -119,7 +119,7 @@ namespace System.Windows.Controls
             set { SelectedItem = value < 0 ? null : Shown[value]; }
         }
 
-        public new IEnumerable ItemsSource
+        public override IEnumerable ItemsSource
         {
             get { return base.ItemsSource; }
             set { base.ItemsSource = value; selectedItem = null; }

@@ -107,7 +107,7 @@ namespace System.Windows
 
     public class DependencyObject
     {
-        public Dispatcher Dispatcher => Dispatcher.Current;
+        public Dispatcher Dispatcher { get; } = Dispatcher.Current;
     }
 
     public enum Visibility { Visible, Collapsed }

@@ -2,10 +2,12 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
 using Microsoft.Phone.Marketplace;
 using Microsoft.Phone.Net.NetworkInformation;
 using PhoneHost;
 using TransmissionRemote7;
+using TransmissionWebLib7.Data;
 using Xunit;
 
 namespace TransmissionTests
@@ -48,6 +50,30 @@ namespace TransmissionTests
             Run("type txtHostname 127.0.0.1", "type txtPort " + (port ?? Daemon.Port), "type txtUsername " + Daemon.User, "type txtPassword " + password, "tap btnSave");
             if (wait == null) Assert.True(phone.Until(() => phone.Page.State == "Normal"), "client not saved");
             else WaitShown(wait);
+        }
+
+        protected void OpenClient()
+        {
+            SaveClient();
+            Run("select ddlServers 0");
+            Assert.True(phone.Until(() => phone.Page.State == "NotSyncing"), "not synced");
+        }
+
+        protected Torrent[] List(string name)
+        {
+            return ((ListBox)phone.Page.FindName(name)).ItemsSource.Cast<Torrent>().ToArray();
+        }
+
+        // Opens a torrent's page from the list of all torrents.
+        protected void OpenTorrent(Torrent torrent)
+        {
+            Run("select ddlTorrentList " + System.Array.FindIndex(List("ddlTorrentList"), t => t.id == torrent.id));
+            Assert.IsType<TorrentPage>(phone.Page);
+        }
+
+        protected void WaitForPage<T>()
+        {
+            Assert.True(phone.Until(() => phone.Page is T), "not on " + typeof(T).Name);
         }
     }
 }
