@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using TransmissionRemote7.ViewModels;
@@ -25,6 +26,7 @@ namespace TransmissionRemote7
          btnCancel.Click -= btnCancel_Click;
          btnDelete.Click -= btnDelete_Click;
          BindHandlers();
+         BindData();
       }
 
       private void BindData()
@@ -61,6 +63,7 @@ namespace TransmissionRemote7
             if (App.ViewModel.AppSettings.RssFeeds != null)
             {
                App.ViewModel.AppSettings.RssFeeds.RemoveAt((int)this.SelectedRSS);
+               App.ViewModel.SaveAppSettings();
 
                if (Deleted != null)
                {
@@ -82,6 +85,25 @@ namespace TransmissionRemote7
 
       void btnSave_Click(object sender, RoutedEventArgs e)
       {
+         if (App.ViewModel.AppSettings.RssFeeds == null)
+         {
+            App.ViewModel.AppSettings.RssFeeds = new List<RssFeed>();
+         }
+
+         RssFeed oFeed = (this.SelectedRSS != null) ? App.ViewModel.AppSettings.RssFeeds[(int)SelectedRSS] : new RssFeed();
+         oFeed.FriendlyName = txtFriendlyName.Text;
+         oFeed.URL = txtURL.Text;
+
+         if (this.SelectedRSS == null)
+         {
+            App.ViewModel.AppSettings.RssFeeds.Add(oFeed);
+         }
+         App.ViewModel.SaveAppSettings();
+
+         if (Saved != null)
+         {
+            Saved(this, null);
+         }
       }
 
       #endregion

@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
@@ -40,12 +41,52 @@ namespace TransmissionRemote7
             chkDownloadLimitEnabled.IsChecked = App.ViewModel.TransmissionSettings.speedlimitdownenabled;
             chkUploadLimitEnabled.IsChecked = App.ViewModel.TransmissionSettings.speedlimitupenabled;
             chkIgnoreUnencrypted.IsChecked = App.ViewModel.TransmissionSettings.encryption != "preferred";
+            ddlRssFeeds.ItemsSource = App.ViewModel.AppSettings.RssFeeds;
         }
 
         private void BindHandlers()
         {
             btnSaveChanges.Click += new RoutedEventHandler(btnSaveChanges_Click);
+            btnAddFeed.Click += new RoutedEventHandler(btnAddFeed_Click);
+            ddlRssFeeds.SelectionChanged += new SelectionChangedEventHandler(ddlRssFeeds_SelectionChanged);
         }
+
+        #region RSS Feeds
+        void btnAddFeed_Click(object sender, RoutedEventArgs e)
+        {
+            ctlRSSSelect.SelectedRSS = null;
+            EditRSSOption();
+        }
+
+        void ddlRssFeeds_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (ddlRssFeeds.SelectedItem != null)
+            {
+                ctlRSSSelect.SelectedRSS = ddlRssFeeds.SelectedIndex;
+                ddlRssFeeds.SelectedItem = null;
+                EditRSSOption();
+            }
+        }
+
+        private void EditRSSOption()
+        {
+            ctlRSSSelect.Saved += new EventHandler(ctlRSSSelect_Done);
+            ctlRSSSelect.Cancelled += new EventHandler(ctlRSSSelect_Done);
+            ctlRSSSelect.Deleted += new EventHandler(ctlRSSSelect_Done);
+            ctlRSSSelect.Init();
+            VisualStateManager.GoToState(this, "EditRSS", true);
+        }
+
+        void ctlRSSSelect_Done(object sender, EventArgs e)
+        {
+            ctlRSSSelect.Saved -= ctlRSSSelect_Done;
+            ctlRSSSelect.Cancelled -= ctlRSSSelect_Done;
+            ctlRSSSelect.Deleted -= ctlRSSSelect_Done;
+            ddlRssFeeds.ItemsSource = null;
+            ddlRssFeeds.ItemsSource = App.ViewModel.AppSettings.RssFeeds;
+            VisualStateManager.GoToState(this, "Normal", true);
+        }
+        #endregion
 
         private bool Validate()
         {
