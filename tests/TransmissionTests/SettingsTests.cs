@@ -25,8 +25,8 @@ namespace TransmissionTests
                 ("txt2GRefresh", "0", "60", "2G/3G Refresh rate must be between 1 and 999 seconds"),
                 ("txtWifiRefresh", "1000", "5", "Wifi Refresh rate must be between 1 and 999 seconds"),
                 ("txtDownloadDir", "", Daemon.Downloads, "Please enter a Download Directory"),
-                ("txtIncomingPort", "65536", "51413", "Incoming TCP Port must be between 0 and 65535"),
-                ("txtDownloadLimit", "-1", "100", "Please enter a valid number for the Download Limit"),
+                ("txtIncomingPort", "abc", "51413", "Incoming TCP Port must be between 0 and 65535"),
+                ("txtDownloadLimit", "", "100", "Please enter a valid number for the Download Limit"),
                 ("txtUploadLimit", "-0.5", "100", "Please enter a valid number for the Upload Limit"),
             };
             foreach (var (box, bad, good, message) in rules)

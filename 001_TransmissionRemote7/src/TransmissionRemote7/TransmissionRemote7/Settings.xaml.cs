@@ -113,24 +113,24 @@ namespace TransmissionRemote7
             }
 
             int port = 0;
-            int.TryParse(txtIncomingPort.Text, out port);
-            if (port < 0 || port > 65535)
+            bool bPortParsed = int.TryParse(txtIncomingPort.Text, out port);
+            if (!bPortParsed || port < 0 || port > 65535)
             {
                 MessageBox.Show("Incoming TCP Port must be between 0 and 65535");
                 return false;
             }
 
             decimal downloadLimit = 0;
-            decimal.TryParse(txtDownloadLimit.Text, out downloadLimit);
-            if (downloadLimit < 0)
+            bool bDownloadLimitParsed = decimal.TryParse(txtDownloadLimit.Text, out downloadLimit);
+            if (!bDownloadLimitParsed || downloadLimit < 0)
             {
                 MessageBox.Show("Please enter a valid number for the Download Limit");
                 return false;
             }
 
             decimal uploadLimit = 0;
-            decimal.TryParse(txtUploadLimit.Text, out uploadLimit);
-            if (uploadLimit < 0)
+            bool bUploadLimitParsed = decimal.TryParse(txtUploadLimit.Text, out uploadLimit);
+            if (!bUploadLimitParsed || uploadLimit < 0)
             {
                 MessageBox.Show("Please enter a valid number for the Upload Limit");
                 return false;
