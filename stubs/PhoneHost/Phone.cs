@@ -38,29 +38,34 @@ namespace PhoneHost
         }
 
         // Runs one command, then what it queued on the UI thread; returns what it prints.
+        // A mistyped command raises CommandError; an exception from the app's code is unhandled.
         public string Do(string line)
         {
             string[] w = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
-            string rest = line.Trim().Substring(w[0].Length).Trim();
+            string Arg(int i) => i < w.Length ? w[i] : throw new CommandError(w[0] + ": an argument is missing");
             try
             {
                 switch (w[0])
                 {
                     case "show": return Show();
                     case "type":
-                        object box = Find(w[1]);
+                        object box = Find(Arg(1));
                         if (box is PasswordBox password) password.Password = w.Length > 2 ? w[2] : "";
-                        else ((TextBox)box).Text = w.Length > 2 ? w[2] : "";
+                        else if (box is TextBox text) text.Text = w.Length > 2 ? w[2] : "";
+                        else throw new CommandError(w[1] + " is not a text box");
                         break;
                     case "check":
-                        string[] target = w[1].Split('/');
-                        CheckBox check = target.Length == 1 ? (CheckBox)Find(w[1])
-                            : Tree(Item((ListBox)Find(target[0]), int.Parse(target[1]))).OfType<CheckBox>().First();
-                        check.IsChecked = bool.Parse(w[2]);
+                        string[] target = Arg(1).Split('/');
+                        object found = target.Length == 1 ? Find(target[0]) : Tree(Item(target[0], target[1])).OfType<CheckBox>().FirstOrDefault();
+                        if (!(found is CheckBox check) || !bool.TryParse(Arg(2), out bool value)) throw new CommandError("check NAME true|false");
+                        check.IsChecked = value;
                         break;
-                    case "tap": Tap(rest); break;
-                    case "select": ((ListBox)Find(w[1])).SelectedIndex = int.Parse(w[2]); break;
-                    case "answer": MessageBox.Answer = w[1] == "ok" ? MessageBoxResult.OK : MessageBoxResult.Cancel; break;
+                    case "tap": Tap(line.Trim().Substring(4).Trim()); break;
+                    case "select":
+                        var (list, index) = Index(Arg(1), Arg(2));
+                        list.SelectedIndex = index;
+                        break;
+                    case "answer": MessageBox.Answer = Arg(1) == "ok" ? MessageBoxResult.OK : MessageBoxResult.Cancel; break;
                     case "back":
                         var args = new CancelEventArgs();
                         Page.OnBackKeyPress(args);
@@ -69,7 +74,10 @@ namespace PhoneHost
                         break;
                     case "deactivate": Service(s => s.Deactivate()); break;
                     case "activate": Service(s => s.Activate()); break;
-                    case "wait": Pump(double.Parse(w[1])); break;
+                    case "wait":
+                        if (!double.TryParse(Arg(1), out double seconds)) throw new CommandError("wait SECONDS");
+                        Pump(seconds);
+                        break;
                     case "quit":
                         Service(s => s.Close());
                         Closed = true;
@@ -77,7 +85,7 @@ namespace PhoneHost
                     default: throw new CommandError("unknown command: " + w[0]);
                 }
             }
-            catch (Exception e) when (!(e is CommandError) && !(e is FormatException))
+            catch (Exception e) when (!(e is CommandError))
             {
                 App.Raise(e);
             }
@@ -135,9 +143,18 @@ namespace PhoneHost
             return found ?? throw new CommandError("no element " + name);
         }
 
-        static FrameworkElement Item(ListBox list, int index)
+        (ListBox List, int Index) Index(string name, string index)
         {
-            return list.ItemTemplate.LoadContent(list.Shown[index]);
+            if (!(Find(name) is ListBox list) || !int.TryParse(index, out int i) || i < 0 || i >= list.Shown.Count)
+                throw new CommandError("no item " + index + " in " + name);
+            return (list, i);
+        }
+
+        // The elements that a list's item shows, as its template makes them.
+        FrameworkElement Item(string name, string index)
+        {
+            var (list, i) = Index(name, index);
+            return list.ItemTemplate?.LoadContent(list.Shown[i]) ?? throw new CommandError(name + " has no item template");
         }
 
         static IEnumerable<FrameworkElement> Tree(FrameworkElement e)
@@ -155,7 +172,7 @@ namespace PhoneHost
                 if (n.Value is ListBox list)
                     for (int i = 0; i < list.Shown.Count; i++)
                         text.Append("    [" + i + "] " + (list.ItemTemplate == null ? list.Shown[i].ToString()
-                            : string.Join(" | ", Tree(Item(list, i)).Select(Describe).Where(d => d != null))) + "\n");
+                            : string.Join(" | ", Tree(Item(n.Key, i.ToString())).Select(Describe).Where(d => d != null))) + "\n");
             }
             if (Page.ApplicationBar != null && Page.ApplicationBar.IsVisible)
                 text.Append("  app bar: " + string.Join(", ", Page.ApplicationBar.Buttons.Select(b => b.Text)) + "\n");

@@ -29,7 +29,7 @@ namespace PhoneHost
                         if (string.IsNullOrWhiteSpace(line)) continue;
                         if (Console.IsInputRedirected) Console.WriteLine("> " + line);
                         try { Console.Write(phone.Do(line)); }
-                        catch (Exception e) when (e is CommandError || e is FormatException || e is IndexOutOfRangeException) { Console.WriteLine("error: " + e.Message); }
+                        catch (CommandError e) { Console.WriteLine("error: " + e.Message); }
                     }
                     else if (commands.IsCompleted) phone.Do("quit");
                 }

@@ -56,7 +56,6 @@ namespace System.Windows
         public new object this[object key]
         {
             get { return TryGetValue(key, out object value) || theme.TryGetValue(key, out value) ? value : null; }
-            set { base[key] = value; }
         }
     }
 
