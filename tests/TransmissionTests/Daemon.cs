@@ -41,7 +41,7 @@ namespace TransmissionTests
             process = Process.Start(new ProcessStartInfo("transmission-daemon",
                 $"-f -g {Dir}/config -p {rpc} -r 127.0.0.1 -t -u {User} -v {Password} -w {Downloads} -P {FreePort()} -O -Y -M --no-utp")
                 { RedirectStandardError = true, RedirectStandardOutput = true });
-            AppDomain.CurrentDomain.ProcessExit += (s, e) => { process.Kill(); Directory.Delete(Dir, true); };
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => { process.Kill(); process.WaitForExit(); Directory.Delete(Dir, true); };
             for (int i = 0; i < 100; i++)
             {
                 try { using (new TcpClient("127.0.0.1", rpc)) return rpc; }
