@@ -39,7 +39,7 @@ namespace Microsoft.Phone.Controls
         {
             string[] parts = source.OriginalString.Split('?');
             var assembly = Application.Current.GetType().Assembly;
-            Stream xaml = assembly.GetManifestResourceStream(parts[0].Substring(parts[0].LastIndexOf('/') + 1));
+            Stream xaml = Xaml.Resource(assembly, parts[0]);
             if (xaml == null)
             {
                 NavigationFailed?.Invoke(this, new NavigationFailedEventArgs());

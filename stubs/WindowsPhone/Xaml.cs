@@ -17,10 +17,15 @@ namespace System.Windows
         static readonly string[] contentProperties = { "Content", "Children", "Items", "Buttons" };
         static readonly Dictionary<string, uint> colors = new Dictionary<string, uint> { ["Transparent"] = 0x00FFFFFF, ["Black"] = 0xFF000000, ["White"] = 0xFFFFFFFF };
 
+        // A XAML file embedded in the assembly, by the file name that ends its path; null where there is none.
+        internal static IO.Stream Resource(Assembly assembly, string path)
+        {
+            return assembly.GetManifestResourceStream(path.Substring(path.LastIndexOf('/') + 1));
+        }
+
         internal static void Load(object component, Uri resourceLocator)
         {
-            string file = resourceLocator.OriginalString.Substring(resourceLocator.OriginalString.LastIndexOf('/') + 1);
-            XElement root = XElement.Load(component.GetType().Assembly.GetManifestResourceStream(file));
+            XElement root = XElement.Load(Resource(component.GetType().Assembly, resourceLocator.OriginalString));
             if (component is FrameworkElement element) element.NameScope = new Dictionary<string, object>();
             Apply(component, root, component);
         }
