@@ -32,7 +32,11 @@ namespace TransmissionTests
             OpenClient();
             Daemon.Call(wr => wr.StartTorrent(started));
             Daemon.Call(wr => wr.RemoveTorrent(removed));
-            Assert.True(phone.Until(() => List("ddlSeeding").Any(t => t.id == started.id) && !List("ddlTorrentList").Any(t => t.id == removed.id)), "not refreshed");
+            var added = Daemon.MakeTorrent();
+            Daemon.Call(wr => wr.AddTorrentByURL(added.TorrentFile));
+            Assert.True(phone.Until(() => List("ddlSeeding").Any(t => t.id == started.id) && !List("ddlTorrentList").Any(t => t.id == removed.id)
+                && List("ddlTorrentList").Any(t => t.name == added.Name && t.files?.Length == 2)), "not refreshed");
+            Run("deactivate");
         }
 
         [Fact]

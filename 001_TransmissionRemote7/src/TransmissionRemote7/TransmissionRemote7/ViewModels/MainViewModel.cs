@@ -104,6 +104,16 @@ namespace TransmissionRemote7
             SessionID = (e as WebRequestEventArgs).SessionID;
             TorrentInfo = JSONParser.UpdateTorrentsFromRecentJSON(TorrentInfo, result);
 
+            if (Array.Exists(TorrentInfo, t => t.files == null))
+            {
+                //a torrent first seen in this refresh: ask for the whole list
+                WebRequests wr = sender as WebRequests;
+                wr.RequestCompleted -= new EventHandler(wr_PartialRequestCompleted);
+                wr.RequestCompleted += new EventHandler(wr_RequestCompleted);
+                wr.GetAllTorrents();
+                return;
+            }
+
             if (SyncComplete != null)
             {
                 SyncComplete(this, null);
