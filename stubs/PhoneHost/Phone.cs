@@ -117,6 +117,7 @@ namespace PhoneHost
             object named = Named(Page).FirstOrDefault(n => n.Key == name).Value;
             if (named is Button button)
             {
+                if (!Visible(button)) throw new CommandError(name + " is hidden");
                 if (!button.IsEnabled) throw new CommandError(name + " is disabled");
                 button.PerformClick();
                 return;
@@ -139,8 +140,16 @@ namespace PhoneHost
 
         object Find(string name)
         {
-            object found = Named(Page).FirstOrDefault(n => n.Key == name).Value;
-            return found ?? throw new CommandError("no element " + name);
+            object found = Named(Page).FirstOrDefault(n => n.Key == name).Value ?? throw new CommandError("no element " + name);
+            return Visible(found) ? found : throw new CommandError(name + " is hidden");
+        }
+
+        // Whether the element shows: neither it nor any element around it is Collapsed.
+        static bool Visible(object element)
+        {
+            for (var e = element as FrameworkElement; e != null; e = e.Parent)
+                if (e.Visibility == Visibility.Collapsed) return false;
+            return true;
         }
 
         (ListBox List, int Index) Index(string name, string index)
@@ -165,7 +174,7 @@ namespace PhoneHost
         string Show()
         {
             var text = new StringBuilder("page " + Page.GetType().Name + " [" + Page.State + "]\n");
-            foreach (var n in Named(Page))
+            foreach (var n in Named(Page).Where(n => Visible(n.Value)))
             {
                 string value = Describe(n.Value);
                 if (value != null) text.Append("  " + n.Key + ": " + value + (n.Value is Control c && !c.IsEnabled ? " (disabled)" : "") + "\n");

@@ -11,6 +11,9 @@ namespace System.Windows.Controls
     public class Control : FrameworkElement
     {
         internal string State;
+        // Each visual state's storyboard: the Visibility it gives named elements; and the base values of those it set.
+        internal Dictionary<string, List<(string Target, Visibility Value)>> States;
+        internal readonly Dictionary<UIElement, Visibility> Animated = new Dictionary<UIElement, Visibility>();
         public bool IsEnabled { get; set; } = true;
     }
 

@@ -92,10 +92,20 @@ namespace System.Windows
         }
     }
 
+    // Goes to a state at once: what the old state set returns to its base value, then the new state's values apply.
     public static class VisualStateManager
     {
         public static bool GoToState(Control control, string stateName, bool useTransitions)
         {
+            foreach (var set in control.Animated) set.Key.Visibility = set.Value;
+            control.Animated.Clear();
+            if (control.States != null && control.States.TryGetValue(stateName, out var setters))
+                foreach (var (target, value) in setters)
+                {
+                    var element = (UIElement)control.FindName(target);
+                    control.Animated[element] = element.Visibility;
+                    element.Visibility = value;
+                }
             control.State = stateName;
             return true;
         }

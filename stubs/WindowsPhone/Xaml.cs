@@ -77,7 +77,11 @@ namespace System.Windows
                     Add(o, contentProperties.Select(n => Property(o, n)).First(p => p != null), Create(c, root));
                     continue;
                 }
-                // A property element; attached ones (visual states, grid rows) have no property here and are left out.
+                // A property element; the visual states go to the root control, other attached ones (grid rows) are left out.
+                if (c.Name.LocalName == "VisualStateManager.VisualStateGroups" && root is Control control)
+                    control.States = c.Descendants().Where(s => s.Name.LocalName == "VisualState").ToDictionary(s => (string)s.Attribute(X + "Name"),
+                        s => s.Descendants().Where(a => a.Name.LocalName == "ObjectAnimationUsingKeyFrames" && (string)a.Attribute("Storyboard.TargetProperty") == "(UIElement.Visibility)")
+                            .Select(a => ((string)a.Attribute("Storyboard.TargetName"), (Visibility)Convert(a.Descendants().Last().Value, typeof(Visibility)))).ToList());
                 PropertyInfo p = Property(o, c.Name.LocalName.Split('.')[1]);
                 if (p != null)
                     foreach (XElement v in c.Elements()) Add(o, p, Create(v, root));
