@@ -114,6 +114,8 @@ namespace TransmissionTests
             Assert.Equal("500 bytes", Helpers.FormatBytes(500));
             Assert.Equal("2 KB", Helpers.FormatBytes(2048));
             Assert.Equal("5 MB", Helpers.FormatBytes(5L * 1024 * 1024));
+            Assert.Equal("1 MB", Helpers.FormatBytes(1024 * 1024));
+            Assert.Equal("1.5 MB", Helpers.FormatBytes(1536 * 1024));
             Assert.Equal("3 GB", Helpers.FormatBytes(3L * 1024 * 1024 * 1024));
             Assert.Equal("25.00%", Helpers.BytesToPercent(1, 4));
             Assert.Equal("0%", Helpers.BytesToPercent(5, 0));

@@ -23,7 +23,7 @@ namespace TransmissionTests
             string shown = phone.Do("show");
             Assert.Contains("txtHash: " + torrent.hashString, shown);
             Assert.Contains("txtComments: made-by-test", shown);
-            Assert.Contains("[1] [x] | " + torrent.name + "/b.txt | 29 KB of 29 KB (100%)", shown);
+            Assert.Contains("[1] [x] | " + torrent.name + "/b.txt | 29.30 KB of 29.30 KB (100%)", shown);
             Run("tap resume");
             WaitForPage<MainPage>();
             Daemon.WaitFor(() => Daemon.Find(torrent.name).status == Torrent.Seeding, "resumed");

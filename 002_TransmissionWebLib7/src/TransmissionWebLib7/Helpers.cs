@@ -8,10 +8,10 @@ namespace TransmissionWebLib7 {
         #region Formats
         private static string[] formats = { "bytes", "KB", "MB", "GB", "TB", "PB" };
         public static string FormatBytes(long bytes) {
-            long bytesLong = bytes;
+            decimal bytesLong = bytes;
             int i = 0;
             if (bytesLong >= 1024) {
-                while (bytesLong / 1024 > 1024) {
+                while (bytesLong / 1024 >= 1024) {
                     bytesLong = bytesLong / 1024;
                     i++;
                 }

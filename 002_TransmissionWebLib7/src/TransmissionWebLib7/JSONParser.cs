@@ -37,7 +37,7 @@ namespace TransmissionWebLib7 {
             if (args != null) {
                 //remove all torrents from the list that were "removed"
                 var removed = args["removed"];
-                if (removed.HasValues) {
+                if (removed != null && removed.HasValues) {
                     var ids = removed.Values<int>();
 
                     foreach (int i in ids) {

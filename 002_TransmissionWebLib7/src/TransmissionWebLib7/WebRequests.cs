@@ -282,7 +282,7 @@ namespace TransmissionWebLib7 {
             string DLEnabled = "false";
             if (speedLimitDownEnabled) DLEnabled = "true";
 
-            string function = "{\"method\":\"session-set\",\"arguments\":{\"peer-port\":" + peerPort + ",\"speed-limit-up\":" + speedLimitUp + ",\"speed-limit-down\":" + speedLimitDown + ",\"download-dir\":\"" + downloadDir + "\",\"speed-limit-up-enabled\":" + ULEnabled + ",\"speed-limit-down-enabled\":" + DLEnabled + ",\"encryption\":\"" + encryption + "\"}}";
+            string function = "{\"method\":\"session-set\",\"arguments\":{\"peer-port\":" + peerPort + ",\"speed-limit-up\":" + speedLimitUp.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\"speed-limit-down\":" + speedLimitDown.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\"download-dir\":\"" + downloadDir + "\",\"speed-limit-up-enabled\":" + ULEnabled + ",\"speed-limit-down-enabled\":" + DLEnabled + ",\"encryption\":\"" + encryption + "\"}}";
 
             SendRequest(function);
         }
@@ -419,8 +419,8 @@ namespace TransmissionWebLib7 {
                     myResponse.Dispose();
                     return;
                 }
-                else if (_requestError != null) {
-                    _requestError(this, new WebRequestEventArgs(we.Message, _sessionId));
+                else {
+                    if (_requestError != null) _requestError(this, new WebRequestEventArgs(we.Message, _sessionId));
                     myResponse.Dispose();
                     return;
                 }
