@@ -56,7 +56,7 @@ namespace TransmissionRemote7
          Storyboard.SetTargetProperty(da, new PropertyPath("(UIElement.Projection).(PlaneProjection.RotationY)")); sb.Children.Add(da);
 
 
-         DoubleAnimation opacity = new DoubleAnimation() { Duration = TimeSpan.FromMilliseconds(500), To = 100 };
+         DoubleAnimation opacity = new DoubleAnimation() { Duration = TimeSpan.FromMilliseconds(500), To = 1 };
          Storyboard.SetTarget(opacity, LayoutRoot);
          Storyboard.SetTargetProperty(opacity, new PropertyPath("(UIElement.Opacity)")); sb.Children.Add(opacity);
 
@@ -116,6 +116,7 @@ namespace TransmissionRemote7
 
       void AnimationPage_ExitAnimationDoneNavigate(object sender, EventArgs e)
       {
+         this.ExitAnimationDone -= new EventHandler(AnimationPage_ExitAnimationDoneNavigate);
          if (_currentUri != null)
          {
             this.NavigationService.Navigate(new Uri( _currentUri, UriKind.RelativeOrAbsolute ));
@@ -125,6 +126,7 @@ namespace TransmissionRemote7
 
       void AnimationPage_ExitAnimationDoneBack(object sender, EventArgs e)
       {            
+          this.ExitAnimationDone -= new EventHandler(AnimationPage_ExitAnimationDoneBack);
           this.NavigationService.GoBack();
          
         

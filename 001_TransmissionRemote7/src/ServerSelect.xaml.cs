@@ -200,6 +200,11 @@ namespace TransmissionRemote7
          {
             e.Cancel = true;
             _isEditing = false;
+            ctlEditServer.Cancelled -= ctlEditServer_Cancelled;
+            ctlEditServer.Saved -= ctlEditServer_Saved;
+            this.ctlEditServer.Cancelled -= ctlEditServer_CancelledEdit;
+            this.ctlEditServer.Saved -= ctlEditServer_SavedEdit;
+            this.ctlEditServer.Deleted -= ctlEditServer_DeletedEdit;
             VisualStateManager.GoToState(this, "Normal", true);
             ApplicationBar.IsVisible = true;
          }

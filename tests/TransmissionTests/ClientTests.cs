@@ -1,3 +1,4 @@
+using System.Windows;
 using Microsoft.Phone.Marketplace;
 using TransmissionRemote7;
 using Xunit;
@@ -26,14 +27,20 @@ namespace TransmissionTests
         [Fact]
         public void BadInputAndFailedConnectionsAreRefused()
         {
-            Run("type txtHostname ", "tap btnSave");
+            Run("tap btnCancel", "tap add", "type txtHostname ", "tap btnSave");
             WaitShown("Please enter the IP Address/Hostname of the client");
             Run("type txtHostname 127.0.0.1", "type txtPort 70000", "tap btnSave");
             WaitShown("Please enter a valid port");
             SaveClient("wrong", wait: "incorrect username or password");
+            phone.Pump(1);
+            lock (Screen.Lines) Assert.Single(Screen.Lines, l => l.Contains("incorrect username or password"));
+            Assert.Contains("btnDelete: (Delete) (disabled)", phone.Do("show"));
             SaveClient(port: Daemon.FreePort(), wait: "Could not connect to Transmission:");
             Assert.Null(App.ViewModel.AppSettings.Servers);
+            int saved = 0;
+            ((EditServer)phone.Page.FindName("ctlEditServer")).Saved += (s, e) => saved++;
             SaveClient();
+            Assert.Equal(1, saved);
             Assert.Single(App.ViewModel.AppSettings.Servers);
         }
 

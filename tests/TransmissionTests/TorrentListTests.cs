@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Windows;
 using Microsoft.Phone.Marketplace;
 using Microsoft.Phone.Net.NetworkInformation;
 using TransmissionRemote7;
@@ -40,6 +41,37 @@ namespace TransmissionTests
         }
 
         [Fact]
+        public void PaidRefreshGoesOnAfterFailuresAndOnlyOnTheList()
+        {
+            LicenseInformation.Paid = true;
+            Torrent torrent = Daemon.Add();
+            App.ViewModel.AppSettings.RefreshRateWifi = 1;
+            OpenClient();
+            var server = App.ViewModel.AppSettings.Servers[0];
+            server.Port = Daemon.FreePort();
+            Run("tap pause all");
+            WaitShown("Connection Error");
+            server.Port = Daemon.Port;
+            Daemon.Call(wr => wr.StartTorrent(torrent));
+            Assert.True(phone.Until(() => List("ddlSeeding").Any(t => t.id == torrent.id)), "not refreshed after a failed pause all");
+            server.Port = Daemon.FreePort();
+            lock (Screen.Lines) Screen.Lines.Clear();
+            WaitShown("Connection Error");
+            server.Port = Daemon.Port;
+            Daemon.Call(wr => wr.PauseTorrent(torrent));
+            Assert.True(phone.Until(() => List("ddlPaused").Any(t => t.id == torrent.id)), "not refreshed after a failed refresh");
+            OpenTorrent(torrent);
+            Run("back");
+            Daemon.Call(wr => wr.StartTorrent(torrent));
+            Assert.True(phone.Until(() => List("ddlSeeding").Any(t => t.id == torrent.id)), "not refreshed on return");
+            Run("back");
+            server.Port = Daemon.FreePort();
+            lock (Screen.Lines) Screen.Lines.Clear();
+            phone.Pump(2.5);
+            Assert.Null(LastShown);
+        }
+
+        [Fact]
         public void TrialNeitherRefreshesNorActs()
         {
             Torrent started = Daemon.Add();
@@ -77,6 +109,7 @@ namespace TransmissionTests
             Run("select ddlServers 0");
             WaitShown("Network Restriction");
             WaitForPage<ServerSelect>();
+            Assert.False(phone.Until(() => App.ViewModel.TransmissionSettings != null, 2), "synced over mobile");
         }
 
         [Fact]

@@ -54,6 +54,7 @@ namespace TransmissionRemote7
                 wr.CancelRequest();
             }
 
+            btnSave.Click -= new RoutedEventHandler(btnSave_Click);
             btnSave.Click += new RoutedEventHandler(btnSave_Click);
             EnableFields();
             VisualStateManager.GoToState(this, "Normal", true);
@@ -101,6 +102,7 @@ namespace TransmissionRemote7
                 oServer.WifiOnly = chkWifiOnly.IsChecked.Value;
 
 
+                CreateServerDone -= new EventHandler(EditServer_CreateServerDone);
                 CreateServerDone += new EventHandler(EditServer_CreateServerDone);
 
                 TestConnection(oServer);
@@ -270,7 +272,7 @@ namespace TransmissionRemote7
             chkMakeDefault.IsEnabled = true;
             chkWifiOnly.IsEnabled = true;
             btnSave.IsEnabled = true;
-            btnDelete.IsEnabled = true;
+            btnDelete.IsEnabled = ServerIndex != null;
         }
 
         private void wr_RequestInvalidUser(object sender, EventArgs e)

@@ -75,7 +75,6 @@ namespace TransmissionRemote7
 
             wr.RequestCompleted -= new EventHandler(wr_RequestCompletedFullRefresh);
             wr.RequestCompleted += new EventHandler(wr_RequestCompleted);
-            wr.RequestError += new EventHandler(wr_RequestError);
             wr.GetAllTorrents();
         }
 

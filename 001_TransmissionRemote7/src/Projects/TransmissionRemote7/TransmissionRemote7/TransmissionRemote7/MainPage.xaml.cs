@@ -38,11 +38,21 @@ namespace TransmissionRemote7
                     if (Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType == Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType.MobileBroadbandGsm || Microsoft.Phone.Net.NetworkInformation.NetworkInterface.NetworkInterfaceType == Microsoft.Phone.Net.NetworkInformation.NetworkInterfaceType.MobileBroadbandCdma)
                     {
                         MessageBox.Show("This Transmission Client is set to Wifi only. Please connect your Wifi and try again.", "Network Restriction", MessageBoxButton.OK);
+                        this.Loaded -= new RoutedEventHandler(MainPage_Loaded);
                         GoBack();
                     }
                 }
             }
             base.OnNavigatedTo(e);
+        }
+
+        protected override void OnNavigatedFrom(System.Windows.Navigation.NavigationEventArgs e)
+        {
+            KillTimer();
+            App.ViewModel.SyncComplete -= new EventHandler(ViewModel_SyncComplete);
+            App.ViewModel.SyncComplete -= new EventHandler(ViewModel_UpdateComplete);
+            App.ViewModel.SyncError -= new EventHandler(ViewModel_SyncError);
+            base.OnNavigatedFrom(e);
         }
 
         private void InitialiseTimer()
@@ -86,9 +96,13 @@ namespace TransmissionRemote7
                 SyncFull();
             }
 
+            ddlTorrentList.SelectionChanged -= new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
             ddlTorrentList.SelectionChanged += new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
+            ddlDownloading.SelectionChanged -= new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
             ddlDownloading.SelectionChanged += new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
+            ddlPaused.SelectionChanged -= new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
             ddlPaused.SelectionChanged += new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
+            ddlSeeding.SelectionChanged -= new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
             ddlSeeding.SelectionChanged += new SelectionChangedEventHandler(ddlTorrentList_SelectionChanged);
         }
 
@@ -108,9 +122,13 @@ namespace TransmissionRemote7
             {
                 App.ViewModel.SyncError -= new EventHandler(ViewModel_SyncError);
                 App.ViewModel.SyncComplete -= new EventHandler(ViewModel_SyncComplete);
+                App.ViewModel.SyncComplete -= new EventHandler(ViewModel_UpdateComplete);
                 VisualStateManager.GoToState(this, "NotSyncing", true);
 
                 MessageBox.Show("There was an error connecting to the Transmission client. Please try again later", "Connection Error", MessageBoxButton.OK);
+
+                if (App.ViewModel.TorrentInfo != null)
+                    InitialiseTimer();
             });
         }
 
@@ -219,6 +237,7 @@ namespace TransmissionRemote7
                 VisualStateManager.GoToState(this, "NotSyncing", true);
 
                 MessageBox.Show("There was an error connecting to the Transmission client. Please try again later", "Connection Error", MessageBoxButton.OK);
+                InitialiseTimer();
             });
         }
 
