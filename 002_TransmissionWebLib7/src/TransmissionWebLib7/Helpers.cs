@@ -19,7 +19,7 @@ namespace TransmissionWebLib7 {
                 i++;
             }
 
-            return Math.Round((decimal)bytesLong, 2) + " " + formats[i];
+            return Math.Round(bytesLong, 2) + " " + formats[i];
         }
         public static string BytesToPercent(long completed, long total) {
             float completedF = completed;

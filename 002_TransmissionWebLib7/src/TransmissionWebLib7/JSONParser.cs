@@ -12,8 +12,7 @@ namespace TransmissionWebLib7 {
         public static TorrentSessionResponse.Arguments ToTorrentSession(string JSON) {
             for (int i = 0; i < 10; i++) {
                 try {
-                    TorrentSessionResponse.Arguments r = JsonConvert.DeserializeObject<TorrentSessionResponse>(JSON.Replace("\n", "")).arguments;
-                    return r;
+                    return JsonConvert.DeserializeObject<TorrentSessionResponse>(JSON.Replace("\n", "")).arguments;
                 }
                 catch (NullReferenceException) { continue; }
             }
@@ -22,8 +21,7 @@ namespace TransmissionWebLib7 {
         public static Torrent[] ToTorrentList(string JSON) {
             for (int i = 0; i < 10; i++) {
                 try {
-                    Torrent[] torrents = JsonConvert.DeserializeObject<TorrentResponse>(JSON.Replace("\n", "")).arguments.torrents;
-                    return torrents;
+                    return JsonConvert.DeserializeObject<TorrentResponse>(JSON.Replace("\n", "")).arguments.torrents;
                 }
                 catch (NullReferenceException) { continue; }
             }

@@ -171,8 +171,8 @@ namespace TransmissionWebLib7.Data {
 
                 List<TorrentStatCombined> combinedFiles = new List<TorrentStatCombined>();
                 for (int i = 0; i < files.Length; i++) {
-                    TorrentFile file = (TorrentFile)files[i];
-                    TorrentStat stat = (TorrentStat)fileStats[i];
+                    TorrentFile file = files[i];
+                    TorrentStat stat = fileStats[i];
 
                     TorrentStatCombined newStat = new TorrentStatCombined();
                     newStat.bytesCompleted = file.bytesCompleted;
@@ -239,13 +239,13 @@ namespace TransmissionWebLib7.Data {
         public string StatusText {
             get {
                 switch (status) {
-                    case 8:
+                    case Torrent.Seeding:
                         return "Seeding to " + peersGettingFromUs + " of " + peersConnected + " peers - UL: " + Helpers.FormatBytes(rateUpload) + "/s";
-                    case 2:
+                    case Torrent.Verifying:
                         return "Verifying local data";
-                    case 4:
+                    case Torrent.Downloading:
                         return "Downloading from " + peersSendingToUs + " of " + peersConnected + " peers - UL: " + Helpers.FormatBytes(rateUpload) + "/s - DL: " + Helpers.FormatBytes(rateDownload) + "/s";
-                    case 16:
+                    case Torrent.Paused:
                         return "Paused";
                     default:
                         return "";
