@@ -8,77 +8,9 @@ using System.Windows;
 namespace TransmissionWebLib7 {
     public class WebRequests {
         #region Events
-        private EventHandler _requestCompleted;
-        public event EventHandler RequestCompleted {
-            add {
-                EventHandler handler = _requestCompleted;
-                EventHandler handler2;
-                do {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _requestCompleted, value2, handler2);
-                }
-                while (handler != handler2);
-            }
-            remove {
-                EventHandler handler = _requestCompleted;
-                EventHandler handler2;
-                do {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _requestCompleted, value2, handler2);
-                }
-                while (handler != handler2);
-            }
-        }
-
-        private EventHandler _requestInvalidUser;
-        public event EventHandler RequestInvalidUser {
-            add {
-                EventHandler handler = _requestInvalidUser;
-                EventHandler handler2;
-                do {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _requestInvalidUser, value2, handler2);
-                }
-                while (handler != handler2);
-            }
-            remove {
-                EventHandler handler = _requestInvalidUser;
-                EventHandler handler2;
-                do {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _requestInvalidUser, value2, handler2);
-                }
-                while (handler != handler2);
-            }
-        }
-
-        private EventHandler _requestError;
-        public event EventHandler RequestError {
-            add {
-                EventHandler handler = _requestError;
-                EventHandler handler2;
-                do {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _requestError, value2, handler2);
-                }
-                while (handler != handler2);
-            }
-            remove {
-                EventHandler handler = _requestError;
-                EventHandler handler2;
-                do {
-                    handler2 = handler;
-                    EventHandler value2 = (EventHandler)Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<EventHandler>(ref _requestError, value2, handler2);
-                }
-                while (handler != handler2);
-            }
-        }
+        public event EventHandler RequestCompleted;
+        public event EventHandler RequestInvalidUser;
+        public event EventHandler RequestError;
         #endregion
 
         #region Requests
@@ -314,7 +246,7 @@ namespace TransmissionWebLib7 {
         /// thows an error if the input was wrong
         /// </summary>
         private void ThrowError(string response, string sessionId) {
-            if (_requestError != null) _requestError(this, new WebRequestEventArgs(response, sessionId));
+            if (RequestError != null) RequestError(this, new WebRequestEventArgs(response, sessionId));
         }
         /// <summary>
         /// starts off the thread by sending a request
@@ -378,7 +310,7 @@ namespace TransmissionWebLib7 {
                 postStream = request.EndGetRequestStream(asynchronousResult);
             }
             catch (Exception e) {
-                if (_requestError != null) _requestError(this, new WebRequestEventArgs(e.Message, _sessionId));
+                if (RequestError != null) RequestError(this, new WebRequestEventArgs(e.Message, _sessionId));
                 return;
             }
 
@@ -404,7 +336,7 @@ namespace TransmissionWebLib7 {
                 myResponse = (HttpWebResponse)we.Response;
 
                 if (myResponse == null) {
-                    if (we.Status != WebExceptionStatus.RequestCanceled && _requestError != null) _requestError(this, new WebRequestEventArgs(we.Message, _sessionId));
+                    if (we.Status != WebExceptionStatus.RequestCanceled && RequestError != null) RequestError(this, new WebRequestEventArgs(we.Message, _sessionId));
                     return;
                 }
 
@@ -415,12 +347,12 @@ namespace TransmissionWebLib7 {
                     return;
                 }
                 else if (myResponse.StatusCode == HttpStatusCode.Unauthorized || myResponse.StatusCode == HttpStatusCode.Forbidden) {
-                    if (_requestInvalidUser != null) _requestInvalidUser(this, null);
+                    if (RequestInvalidUser != null) RequestInvalidUser(this, null);
                     myResponse.Dispose();
                     return;
                 }
                 else {
-                    if (_requestError != null) _requestError(this, new WebRequestEventArgs(we.Message, _sessionId));
+                    if (RequestError != null) RequestError(this, new WebRequestEventArgs(we.Message, _sessionId));
                     myResponse.Dispose();
                     return;
                 }
@@ -432,13 +364,13 @@ namespace TransmissionWebLib7 {
                     #region Read and Parse Response
                     string responseString = streamRead.ReadToEnd();
 
-                    if (String.IsNullOrEmpty(responseString) && _requestError != null) {
-                        _requestError(this, new WebRequestEventArgs("", _sessionId));
+                    if (String.IsNullOrEmpty(responseString) && RequestError != null) {
+                        RequestError(this, new WebRequestEventArgs("", _sessionId));
                         myResponse.Dispose();
                         return;
                     }
-                    else if (_requestCompleted != null) {
-                        _requestCompleted(this, new WebRequestEventArgs(responseString, _sessionId));
+                    else if (RequestCompleted != null) {
+                        RequestCompleted(this, new WebRequestEventArgs(responseString, _sessionId));
                         myResponse.Dispose();
                         return;
                     }
@@ -446,7 +378,7 @@ namespace TransmissionWebLib7 {
                 }
             }
             catch (Exception e) {
-                if (_requestError != null) _requestError(this, new WebRequestEventArgs(e.Message, _sessionId));
+                if (RequestError != null) RequestError(this, new WebRequestEventArgs(e.Message, _sessionId));
                 myResponse.Dispose();
             }
         }
